@@ -338,7 +338,7 @@ namespace WaterModeldll
                             throw new Exception("Mix tank capacity insufficient! Adjust parameters");
                         }
                         //Substract transfered tapwater amount
-                        if (system == CultivationSystem.soil)
+                        if (system == CultivationSystem.substrate)
                             toTapwaterstorage -= supplied;
 
                         // Fill returns the volume accepted. Any remainder means the medium was
