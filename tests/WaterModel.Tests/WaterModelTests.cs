@@ -62,6 +62,11 @@ namespace WaterModel.Tests
             Assert.Equal(2.0, soil.DrainDischarge.Sum, 9);
             Assert.Equal(2.0, soil.Discharge.Sum, 9);
 
+            Outputs fraction = Run(Data.Gem("greenhouse/dischargeStrategy=draintankFrac", "greenhouse/draintankDischargeFrac=0.25",
+                pars[1], pars[2], "greenhouse/closedSystem=false"));
+            Assert.Equal(0.5, fraction.DrainDischarge.Get(0), 9);
+            Assert.Equal(0.375, fraction.DrainDischarge.Get(1), 9);
+
             Outputs substrate = Run(Data.Gem(pars));
             Assert.Equal(0, substrate.DrainDischarge.Sum);
         }
