@@ -14,7 +14,7 @@ namespace Kassimdll {
         public static double Ppipe(double dT, double diameter) {
             double d = diameter / 1000.0;
             double tair = 293.15;
-            double convection = 1.32 * Math.Pow(Math.Max(0.0, dT) / d, 0.25) * dT;
+            double convection = 1.32 * Math.Pow(dT / d, 0.25) * dT;
             double radiation = 0.9 * 5.67E-8 * (Math.Pow(tair + dT, 4) - Math.Pow(tair, 4));
             return Math.PI * d * (convection + radiation);
         }

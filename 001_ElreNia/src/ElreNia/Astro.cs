@@ -47,7 +47,7 @@ namespace ElreNia {
         public static double TSky(double tout, double cloud) {
             double t = tout + 273.15;
             double tclear = 0.0552 * Math.Pow(t, 1.5);
-            double n = Math.Max(0.0, Math.Min(1.0, cloud / 8.0));
+            double n = cloud / 8.0;
             return Math.Pow((1.0 - n) * Math.Pow(tclear, 4) + n * Math.Pow(t, 4), 0.25) - 273.15;
         }
     }
