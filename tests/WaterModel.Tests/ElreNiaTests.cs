@@ -17,29 +17,10 @@ namespace WaterModel.Tests
             return m;
         }
 
-        static string Console(Action action)
-        {
-            TextWriter oldOut = System.Console.Out;
-            TextReader oldIn = System.Console.In;
-            var output = new StringWriter();
-            System.Console.SetOut(output);
-            System.Console.SetIn(new StringReader(Environment.NewLine));
-            try
-            {
-                action();
-            }
-            finally
-            {
-                System.Console.SetOut(oldOut);
-                System.Console.SetIn(oldIn);
-            }
-            return output.ToString();
-        }
-
         [Fact]
         public void MatrixSelfTestPrintsOkForEachCheck()
         {
-            string output = Console(MatrixTest.test);
+            string output = Data.ConsoleOutput(MatrixTest.test);
             Assert.Equal(6, output.Split(new[] { "ok ->" }, StringSplitOptions.None).Length - 1);
             Assert.DoesNotContain("failed", output);
         }
@@ -244,7 +225,7 @@ namespace WaterModel.Tests
         {
             using (new TempDir())
             {
-                string output = Console(StorageTest.test);
+                string output = Data.ConsoleOutput(StorageTest.test);
                 Assert.Contains("Finished", output);
                 Assert.Contains("2.500", output);
             }

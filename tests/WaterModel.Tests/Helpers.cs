@@ -45,6 +45,26 @@ namespace WaterModel.Tests
             }
         }
 
+        /// <summary>What action prints, with one empty line as its console input.</summary>
+        public static string ConsoleOutput(Action action)
+        {
+            TextWriter oldOut = Console.Out;
+            TextReader oldIn = Console.In;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            Console.SetIn(new StringReader(Environment.NewLine));
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+                Console.SetIn(oldIn);
+            }
+            return output.ToString();
+        }
+
         public static XmlElement Load(string file)
         {
             var doc = new XmlDocument();

@@ -10,22 +10,19 @@ namespace WaterModel.Tests
     {
         static string Main(params string[] args)
         {
-            TextWriter old = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
+            string message = null;
+            string output = Data.ConsoleOutput(() =>
             {
-                Assembly.Load("WaterModelGEM").EntryPoint.Invoke(null, new object[] { args });
-            }
-            catch (TargetInvocationException e)
-            {
-                return e.InnerException.Message;
-            }
-            finally
-            {
-                Console.SetOut(old);
-            }
-            return output.ToString();
+                try
+                {
+                    Assembly.Load("WaterModelGEM").EntryPoint.Invoke(null, new object[] { args });
+                }
+                catch (TargetInvocationException e)
+                {
+                    message = e.InnerException.Message;
+                }
+            });
+            return message ?? output;
         }
 
         static TempDir CopyOfExample()
