@@ -254,7 +254,7 @@ namespace Kassimdll {
 						lai = 0;
 
 					//als plantdag en ruimdag gelijk zijn dan is er continu een teelt
-					if(plantDag == ruimDag)
+					if(plantDag[plantindex] == ruimDag[plantindex])
 						lai = maxlai;
 					break;
 				case CropType.potplant:

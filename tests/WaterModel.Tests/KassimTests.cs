@@ -27,6 +27,14 @@ namespace WaterModel.Tests
         }
 
         [Fact]
+        public void EqualPlantingAndClearingDaysGiveACropAllYear()
+        {
+            var model = new Model(Data.Gem("bedrijf/afdeling1/plantdag=1", "bedrijf/afdeling1/ruimdag=1"), Data.Meteo(January, 3, 300, 10));
+            model.Run();
+            Assert.True(model.Output.Transpiration[36] > 0);
+        }
+
+        [Fact]
         public void SaveWritesDatesAndOutsideTemperature()
         {
             using (new TempDir())
