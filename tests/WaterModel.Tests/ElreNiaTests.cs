@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Xml;
 using ElreNia;
 using Xunit;
@@ -15,6 +17,21 @@ namespace WaterModel.Tests
             var m = new Matrix("m");
             m.FromArray(a);
             return m;
+        }
+
+        /// <summary>What f gives while the thread's culture writes decimals with a comma.</summary>
+        static T InCommaCulture<T>(Func<T> f)
+        {
+            CultureInfo old = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("nl-NL");
+            try
+            {
+                return f();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = old;
+            }
         }
 
         [Fact]
@@ -92,6 +109,7 @@ namespace WaterModel.Tests
             Matrix row = M(new double[,] { { 1 }, { 2 }, { 3 }, { 4 }, { 5 } });
             Assert.Equal(new double[] { 1.5, 2, 3, 4, 4.5 }, row.vgem(1).ToVector());
             Assert.Null(row.vgem(0));
+            Assert.Equal(new double[] { 1.5, 2, 3, 3.5 }, M(new double[,] { { 1 }, { 2 }, { 3 }, { 4 } }).vgem(3).ToVector());
         }
 
         static XmlElement Parameters()
@@ -118,6 +136,18 @@ namespace WaterModel.Tests
             Assert.False(new XmlParameter(root, "g", "missing", "no").AsBool);
             Assert.Equal(new List<int> { 1, 2, 3 }, new XmlParameter(root, "g", "list").AsIntList);
             Assert.Equal(4.5, new XmlParameter(root, "g", "tab").GetValue(5));
+            Assert.Equal("m", new XmlParameter(root, "g", "a", 0).Unit);
+
+            XmlParameter.SetCultureIndependent();
+            var matrix = new XmlParameter(root, "g", "matrix", "");
+            double[,] written = { { 1.5, 2 }, { 3, 4.25 } };
+            Assert.Equal(written, InCommaCulture(() => { matrix.AsDoubleMatrix = written; return matrix.AsDoubleMatrix; }));
+
+            XmlDocument doc = root.OwnerDocument;
+            var inDocument = new XmlParameter(doc, "root/g", "a");
+            inDocument.AsDouble = 4;
+            inDocument.WriteXml();
+            Assert.Equal("4", doc.SelectSingleNode("root/g/parameter[name='a']/value").InnerText);
 
             var absent = new XmlParameter(root, "g", "missing", 7.5);
             Assert.False(absent.Found);
@@ -173,6 +203,11 @@ namespace WaterModel.Tests
                 new XmlParameter(root, "g", "a");
                 XmlParameter.List(root, "list.txt");
                 Assert.Equal(new[] { "g/a", "x/y/z" }, File.ReadAllLines("list.txt"));
+
+                XmlParameter.OverruleFile = Parameters();
+                new XmlParameter(root, "g", "flag");
+                XmlParameter.GenerateXmlFile(root, "template.xml");
+                Assert.Contains("<name>z</name>", File.ReadAllText("template.xml"));
                 XmlParameter.ClearRegistered();
             }
         }
@@ -182,16 +217,18 @@ namespace WaterModel.Tests
         {
             using (new TempDir())
             {
-                File.WriteAllLines("p.txt", new[] { "a: 2.5", "n: 4", "flag: yes", "name: tomato", "arr: 1 2 3" });
+                File.WriteAllLines("p.txt", new[] { "a: 2.5", "n: 4", "flag: yes", "name: tomato", "arr: 1 2.5 3", "path: C:\\data", "empty:" });
                 Assert.Equal(2.5, new DoubleParameter("a", 0, "p.txt").Value);
                 Assert.Equal(4, new IntParameter("n", 0, "p.txt").Value);
                 Assert.True(new BoolParameter("flag", false, "p.txt").Value);
                 Assert.Equal("tomato", new StringParameter("name", "", "p.txt").Value);
-                Assert.Equal(new double[] { 1, 2, 3 }, new DoubleArrayParameter("arr", "", "p.txt").Values);
+                Assert.Equal(new double[] { 1, 2.5, 3 }, InCommaCulture(() => new DoubleArrayParameter("arr", "", "p.txt").Values));
                 Assert.Equal(7, new IntParameter("missing", 7, "p.txt").Value);
+                Assert.Equal("C:\\data", new StringParameter("path", "", "p.txt").Value);
+                Assert.Equal("", new StringParameter("empty", "x", "p.txt").Value);
 
                 File.WriteAllLines("t.txt", new[] { "! b = 1", "* b = 2", "A = 2.5 ! metres", "n = 4", "flag = no", "name = rose" });
-                Assert.Equal(2.5, new TxtDoubleParameter("t.txt", "a", 0).Value);
+                Assert.Equal(2.5, InCommaCulture(() => new TxtDoubleParameter("t.txt", "a", 0).Value));
                 Assert.Equal(9, new TxtIntParameter("t.txt", "b", 9).Value);
                 Assert.Equal(4, new TxtIntParameter("t.txt", "N", 0).Value);
                 Assert.False(new TxtBoolParameter("t.txt", "flag", true).Value);
@@ -217,6 +254,20 @@ namespace WaterModel.Tests
                 Matrix coarser = storage.get(start, start.AddHours(3), 7200);
                 Assert.Equal(new double[] { 5, 25 }, coarser.ToVector());
                 Assert.Null(storage.get(start, start.AddHours(10), 3600));
+
+                // A window over the new year reads the leap year 2016 behind 2015 and leaves the
+                // year's own rows as they were.
+                var year2015 = new ElreNia.Storage(3600, "n", 2015, 100);
+                year2015.add(new DateTime(2015, 12, 31, 23, 0, 0), 7);
+                year2015.save();
+                var year2016 = new ElreNia.Storage(3600, "n", 2016, 100);
+                year2016.add(new DateTime(2016, 1, 1, 0, 0, 0), 9);
+                year2016.add(new DateTime(2016, 1, 1, 1, 0, 0), 11);
+                DateTime newYear = new DateTime(2016, 1, 1);
+                Assert.Equal(new double[] { 7, 9, 11 }, year2016.get(newYear.AddHours(-1), newYear.AddHours(1), 3600).ToVector());
+                year2016.add(new DateTime(2016, 1, 1, 2, 0, 0), 13);
+                year2016.save();
+                Assert.Equal(new double[] { 9, 11, 13 }, new ElreNia.Storage(3600, "n", 2016, 100).get(newYear, newYear.AddHours(2), 3600).ToVector());
             }
         }
 

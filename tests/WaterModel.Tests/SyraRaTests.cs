@@ -88,7 +88,29 @@ namespace WaterModel.Tests
                     pars[0].WriteTxtfile(txt);
                 Assert.Equal("ec: 3.7", File.ReadAllText("par.txt").Trim());
                 Assert.Equal("settings/EC".PadRight(50) + ": 3.7", File.ReadAllText("txt.txt").Trim());
+
+                grid[1, 1].Value = null;
+                pars.ReadControl();
+                Assert.Equal("", ((DataGridParameter)pars[5]).AsString);
             }
+        }
+
+        [Fact]
+        public void TimesAndDatesConvertBackAsTyped()
+        {
+            Assert.Equal("08:20", Parameters.ToTimeString(Parameters.ToDoubleHour("08:20")));
+            Assert.Equal("0.00", Parameters.ToDoubleHour(""));
+
+            var box = new TextBox();
+            var day = new TextBoxParameter("settings", "day", "01-01", box, "Day", Format.Date);
+            day.Document = Doc();
+            day.ReadXml();
+            box.Text = "2015-03-01";
+            Assert.False(day.Validate());
+            Assert.False(day.ReadControl());
+            box.Text = "15-01";
+            Assert.True(day.ReadControl());
+            Assert.Equal(15, day.AsDayOfYear);
         }
 
         [Fact]
@@ -127,6 +149,9 @@ namespace WaterModel.Tests
                 Assert.Equal("01-10", periodGrid[0, 1].Value);
                 Assert.Equal("7", periodGrid[1, 1].Value);
 
+                periodGrid[0, 1].Value = "1-10-2015";
+                Assert.False(periods.ReadControl());
+                periodGrid[0, 1].Value = "01-10";
                 periodGrid[1, 1].Value = "6.5";
                 Assert.True(periods.ReadControl());
                 periods.WriteXml();

@@ -445,6 +445,7 @@ public class Matrix {
 			}
 			sr.Close();
 		} catch {
+			sr.Close();
 			throw new Exception(string.Format("File {0} has an illegal format", FileName));
 		}
 	}
@@ -527,15 +528,15 @@ public class Matrix {
 	/// Loads a binary matrix
 	/// </summary>
 	public void LoadBin(string fileName) {
-		System.IO.BinaryReader re = new System.IO.BinaryReader(
-			 System.IO.File.Open(fileName, System.IO.FileMode.Open));
-		int rd = re.ReadInt32();
-		int cd = re.ReadInt32();
-		// Resize fixes the shape from the header before reading Count doubles in storage order.
-		Resize(rd, cd);
-		for (int i = 0; i < Count; i++)
-			data[i] = re.ReadDouble();
-		re.Close();
+		using (System.IO.BinaryReader re = new System.IO.BinaryReader(
+			 System.IO.File.Open(fileName, System.IO.FileMode.Open))) {
+			int rd = re.ReadInt32();
+			int cd = re.ReadInt32();
+			// Resize fixes the shape from the header before reading Count doubles in storage order.
+			Resize(rd, cd);
+			for (int i = 0; i < Count; i++)
+				data[i] = re.ReadDouble();
+		}
 		name = fileName;
 	}
 	public double[,] ToArray() {
@@ -964,8 +965,8 @@ public class Matrix {
 		return r;
 	}
 	/// <summary>
-	/// Running mean with a half-width of ceil(width/2) in each column, limited to half the row
-	/// count. Width 3 gives cntr 2 and a 5-point window in the interior.
+	/// Running mean with a half-width of ceil(width/2) in each column, limited so that one whole
+	/// window fits in the rows. Width 3 gives cntr 2 and a 5-point window in the interior.
 	/// </summary>
 	public Matrix vgem(int width) {
 		Matrix r = this.Clone();
@@ -976,8 +977,8 @@ public class Matrix {
 			// Only zero or negative widths reach this point. They return null instead of a matrix.
 			if (cntr <= 0)
 				return null;
-			if (cntr > rw / 2.0)
-				cntr = Convert.ToInt32(Math.Floor(rw / 2.0));
+			if (cntr > (rw - 1) / 2.0)
+				cntr = Convert.ToInt32(Math.Floor((rw - 1) / 2.0));
 			double sum = 0;
 			// The first output is the mean of rows 0..cntr, so the window near the top is
 			// shortened.

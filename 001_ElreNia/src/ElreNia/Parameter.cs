@@ -24,22 +24,21 @@ namespace ElreNia {
             useDecimalPoint.NumberDecimalSeparator = ".";
         }
         public bool find() {
-            StreamReader reader = new StreamReader(filename);
-            string line;
-            while ((line = reader.ReadLine()) != null) {
-                if (line.Contains(":")) {
-                    char[] delimiters = {':'};
-                    // Only the text between the first and second colon is kept as value; a line
-                    // with nothing after the colon makes words[1] out of range.
-                    string[] words = line.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
-                    if (words[0].Trim() == name) {
-                        strValue = words[1].Trim();
-                        reader.Close();
-                        return true;
+            using (StreamReader reader = new StreamReader(filename)) {
+                string line;
+                while ((line = reader.ReadLine()) != null) {
+                    if (line.Contains(":")) {
+                        char[] delimiters = {':'};
+                        // Splits at the first colon only, so the value keeps any colons of its
+                        // own (as in "C:\data") and is empty when nothing follows the colon.
+                        string[] words = line.Split(delimiters, 2);
+                        if (words[0].Trim() == name) {
+                            strValue = words[1].Trim();
+                            return true;
+                        }
                     }
                 }
             }
-            reader.Close();
             return false;
         }
     }
@@ -153,12 +152,12 @@ namespace ElreNia {
 
         private void parse(string str) {
             char[] delimiters = { ' ', '\t' };
-            // Values are space or tab separated and parsed with the current culture, not
-            // useDecimalPoint.
+            // Values are space or tab separated and parsed with useDecimalPoint, like the other
+            // parameters.
             string[] words = str.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
             List<double> lst = new List<double>();
             foreach (string word in words) {
-                lst.Add(Convert.ToDouble(word));
+                lst.Add(Convert.ToDouble(word, useDecimalPoint));
             }
             values = new double[lst.Count];
             lst.CopyTo(values);

@@ -86,11 +86,11 @@ namespace ElreNia {
         }
         public static double Twetbulb(double t, double RV) {
             // Estimate placing the wet-bulb temperature one third of the way from air temperature
-            // to dew point.
-            return t - (t - Dewpoint(t, RV)) / 3;
+            // to dew point. Dewpoint gives Celsius, so it is raised to kelvin for a kelvin t.
+            return t - (t - Dewpoint(t, RV) - (t > 200 ? 273.15 : 0)) / 3;
         }
         public static double Twetbulb2(double t, double RV) {
-            return t - (t - Dewpoint(t, RV)) / 3;
+            return t - (t - Dewpoint(t, RV) - (t > 200 ? 273.15 : 0)) / 3;
         }
 
         public static double Dewpoint(double t, double RV) {

@@ -46,18 +46,21 @@ namespace ElreNia {
             int startindex = getIndex(refTime, starttime);
             int endindex = getIndex(refTime, endtime);
             
-            // Neighbouring years are appended or prepended so a window may cross the year
-            // boundary; indices shift by count when the previous year goes in front.
+            // Neighbouring years are appended or prepended to a copy, so a window may cross the year
+            // boundary while the year's own data keeps its rows; indices shift by the length of
+            // the previous year when it goes in front.
+            Matrix all = data.Clone();
             if (endindex >= this.count) {
-                data.insRows(load(year + 1), data.RowCount);
+                all.insRows(load(year + 1), all.RowCount);
             }
             if (startindex < 0) {
-                data.insRows(load(year - 1), 0);
-                startindex = startindex + this.count;
-                endindex = endindex + this.count;
+                Matrix previous = load(year - 1);
+                all.insRows(previous, 0);
+                startindex = startindex + previous.RowCount;
+                endindex = endindex + previous.RowCount;
             }
 
-            Matrix temp = data.GetRows(startindex, endindex);
+            Matrix temp = all.GetRows(startindex, endindex);
             // A missing first or last row is filled with the nearest present value so
             // interpolation has both end points.
             if (temp[0, 1] <= 0) {
@@ -165,7 +168,7 @@ namespace ElreNia {
                 if (temp.RowCount != cnt)
                     throw new Exception(string.Format("Storage object tries to load '{0}' which has a different interval", fn));
             } else {
-                temp.Resize(count, 2);
+                temp.Resize(cnt, 2);
             }
             return temp;
         }

@@ -44,9 +44,8 @@ namespace ElreNia {
 
         private void find(double _default) {
             if (find()) {
-                // Uses the current culture, so a "." decimal may fail or misparse where the
-                // culture uses ",".
-                value = Convert.ToDouble(strValue);
+                // Read with "." as decimal separator, whatever the culture.
+                value = Convert.ToDouble(strValue, System.Globalization.CultureInfo.InvariantCulture);
             } else {
                 value = _default;
                 Console.WriteLine("Parameter " + name + " not found. Defaultvalue used ({0})", value);

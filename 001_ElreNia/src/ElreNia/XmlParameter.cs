@@ -93,7 +93,9 @@ namespace ElreNia
                     Xml.MessagesStream.WriteLine("Defaultvalue used ({0})", defaultValue);
             }
             
-            this.unit = unit;
+            // A unit given here overrules the one read from the xml; without one that is kept.
+            if (unit.Length > 0)
+                this.unit = unit;
             // Process has already filled help from the xml (or "?"), so the argument only applies
             // when the parameter was not found.
             if (this.help.Length == 0)
@@ -221,9 +223,8 @@ namespace ElreNia
             {
                 string trueChars = "JjYyTt1"; // Ja,Yes,True
                 char[] tc = trueChars.ToCharArray();
-                // True only when the last true character sits at index 0, so "Yes" is true but
-                // "Ja1" or "Tt" is false because a later match moves the last index.
-                if (value.LastIndexOfAny(tc) == 0)
+                // True when the first character is one of them, so "Yes", "Ja1" and "Tt" are true.
+                if (value.IndexOfAny(tc) == 0)
                     return true;
                 return false;
             }
@@ -355,7 +356,7 @@ namespace ElreNia
                     if (matrix == null)
                         matrix = new double[rowstr.Length, colstr.Length];
                     for (int j = 0; j < colstr.Length; j++)
-                        matrix[i, j] = Convert.ToDouble(colstr[j]);
+                        matrix[i, j] = Convert.ToDouble(colstr[j], NumberFormat);
                 }
                 return matrix;
             }
@@ -367,7 +368,7 @@ namespace ElreNia
                 for (int i = value.GetLowerBound(0); i <= value.GetUpperBound(0); i++)
                 {
                     for (int j = value.GetLowerBound(1); j <= value.GetUpperBound(1); j++)
-                        s += " " + Convert.ToString(value[i, j]);
+                        s += " " + Convert.ToString(value[i, j], NumberFormat);
                     s += ";";
                 }
                 this.value = s;
@@ -435,7 +436,7 @@ namespace ElreNia
             // Only xml node sources can be written back; file name sources are left untouched.
             if (!(@file is XmlNode))
                 return;
-            XmlDocument doc = rootNode.OwnerDocument;
+            XmlDocument doc = rootNode as XmlDocument ?? rootNode.OwnerDocument;
             if (doc.DocumentElement == null)
             {   // Document is empty, create initial sub-node
                 doc.AppendChild(doc.CreateNode(XmlNodeType.XmlDeclaration, "", ""));
@@ -501,7 +502,7 @@ namespace ElreNia
         public static void GenerateXmlFile(object file, string resultXmlFile)
         {
             // Only parameters whose root node belongs to the same document as the given source are
-            // written.
+            // written; those read from a file name or the overrule source have no root node.
             if (!(file is XmlNode))
                 throw new Exception("WriteRegistered() not implemented for textfiles yet");
             XmlDocument doc = Xml.CreateDocument("root", resultXmlFile);
@@ -509,7 +510,7 @@ namespace ElreNia
 
             for (int i = 0; i < registered.Count; i++)
             {
-                if (registered[i].RootNode.OwnerDocument == origdoc)
+                if (registered[i].RootNode != null && registered[i].RootNode.OwnerDocument == origdoc)
                 {
                     // Each matching parameter is redirected to the new document and its node
                     // cleared, so WriteXml rebuilds it there; afterwards these instances point at
@@ -531,7 +532,7 @@ namespace ElreNia
             List<string> names = new List<string>();
             for (int i = 0; i < registered.Count; i++)
             {
-                if (registered[i].RootNode.OwnerDocument == doc)
+                if (registered[i].RootNode != null && registered[i].RootNode.OwnerDocument == doc)
                 {
                     names.Add(string.Format("{0}/{1}", registered[i].Xpath, registered[i].Name));
                 }
@@ -556,15 +557,16 @@ namespace ElreNia
         /// <param name="paramstr"></param>
         public static void CmdLine(string paramstr)
         {
-            // Entries are split on ';' and then on '='; an entry without '=' yields a one element
-            // array.
+            // Entries are split on ';' and then on '='; an entry without '=' sets nothing and is
+            // skipped.
             string[] allpar = paramstr.Split(new char[] { ';' });
             foreach (string sa in allpar)
             {
                 string[] par = sa.Split(new char[] { '=' });
                 for (int i = 0; i < par.Length; i++)
                     par[i] = par[i].Trim();
-                cmdlineParameters.Add(par);
+                if (par.Length > 1)
+                    cmdlineParameters.Add(par);
             }
         }
         void overruleCmdLine()

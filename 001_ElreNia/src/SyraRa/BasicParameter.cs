@@ -179,8 +179,8 @@ namespace SyraRa
           xmlPar.AsString = Parameters.ToDoubleHour(textBox.Text);
           break;
         case Format.Date:
-          // A date needs at least 5 characters including "-", as in "dd-MM", and must be accepted
-          // by DateTime.Parse; on failure the stored value stays unchanged.
+          // A date needs at least 5 characters including "-" and must have the form "dd-MM" that
+          // AsDayOfYear reads; on failure the stored value stays unchanged.
           if (textBox.Text.Length < 5)
           {
             return false;
@@ -191,7 +191,7 @@ namespace SyraRa
           }
           try
           {
-            DateTime.Parse(textBox.Text);
+            DateTime.ParseExact(textBox.Text, "dd-MM", null);
           }
           catch
           {
@@ -271,7 +271,7 @@ namespace SyraRa
             // try to convert as date
             try
             {
-              DateTime.Parse(textBox.Text);
+              DateTime.ParseExact(textBox.Text, "dd-MM", null);
             }
             catch
             {
@@ -588,8 +588,8 @@ namespace SyraRa
         return true;
       }
 
-      // An empty cell has a null Value, and ToString then throws.
-      xmlPar.AsString = grid[col, row].Value.ToString();
+      // An empty cell has a null Value, which is read as an empty string.
+      xmlPar.AsString = Convert.ToString(grid[col, row].Value);
       return true;
     }
     public override void WriteParfile(StreamWriter parfile)

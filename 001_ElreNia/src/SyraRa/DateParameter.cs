@@ -139,15 +139,15 @@ namespace SyraRa
           break;
 
         case Format.Date:
-          // Dates must contain "-" and be accepted by DateTime.Parse; otherwise the row is
-          // rejected and nothing is written.
+          // Dates must contain "-" and have the form "dd-MM" that DayOfYear reads; otherwise the
+          // row is rejected and nothing is written.
           if (!grid[col, dateItem.Row].Value.ToString().Contains("-"))
           {
             return false;
           }
           try
           {
-            DateTime.Parse(grid[col, dateItem.Row].Value.ToString());
+            DateTime.ParseExact(grid[col, dateItem.Row].Value.ToString(), "dd-MM", null);
           }
           catch
           {

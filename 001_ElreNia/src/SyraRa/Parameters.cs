@@ -121,8 +121,8 @@ namespace SyraRa
             if (timeString.IndexOf("op") >= 0 | timeString.IndexOf("on") >= 0) return timeString;
             
             tokens = timeString.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
-            // An empty or all-colon string leaves no tokens, and this index throws.
-            d = Convert.ToDouble(tokens[0], XmlParameter.NumberFormat);
+            // An empty or all-colon string leaves no tokens and is read as 0 hours.
+            d = tokens.Length > 0 ? Convert.ToDouble(tokens[0], XmlParameter.NumberFormat) : 0;
             d = Math.Max(Math.Min(d, 24.0),0.0);
             if(tokens.Length>1)
             {
@@ -140,7 +140,8 @@ namespace SyraRa
             if (doubleHour.IndexOf("op") >= 0 | doubleHour.IndexOf("on") >= 0) return doubleHour;
             
             Double val = Math.Floor(double.Parse(doubleHour, XmlParameter.NumberFormat));
-            Double mins = ((double.Parse(doubleHour, XmlParameter.NumberFormat) - val) * 600) / 10;
+            // Rounded, since the hours are stored with two decimals: 8.33 gives 08:20.
+            Double mins = Math.Round(((double.Parse(doubleHour, XmlParameter.NumberFormat) - val) * 600) / 10);
             return string.Format(XmlParameter.NumberFormat, "{0,2:d2}:{1,2:d2}", (int)val, (int)mins);
 
         }
