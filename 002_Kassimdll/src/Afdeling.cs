@@ -86,10 +86,10 @@ namespace Kassimdll {
 			if (Isolat_sc > 1)
 				throw new Exception("Screen insulation factor must be between 0 and 1");
 
-			// Heat output of the pipe rail at 10 and 20 degrees above air, per metre of span
-			// width: bkap / pipeCount scales it to the chosen pipe layout.
-			double p1 = GHfun.Ppipe(10.0, 51) * bkap / pipeCount;
-			double p2 = GHfun.Ppipe(20.0, 51) * bkap / pipeCount;
+			// Heat output of the pipe rail at 10 and 20 degrees above air, per m2 of floor: pipeCount
+			// pipes of the chosen diameter run along each span of width bkap.
+			double p1 = GHfun.Ppipe(10.0, pipeDiam) * pipeCount / bkap;
+			double p2 = GHfun.Ppipe(20.0, pipeDiam) * pipeCount / bkap;
 			// Inverse slope of the pipe curve: degrees of pipe over air per W/m2 of heating. The
 			// pipe temperature in Simulate is derived from this.
 			graadPerW = 10.0 / (p2 - p1);

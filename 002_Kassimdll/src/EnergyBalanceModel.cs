@@ -79,11 +79,11 @@ namespace Kassimdll {
             double epsCover = epsScreen * 0.5;
             // Ventilation is the larger of leakage and window flow; the two are not added.
             vent = Math.Max(ventLeak, window * ventWindow);
-            // Double glass sets epsScreen only after epsCrop and epsCover were derived from it, so
-            // the 0.6 does not reach those two fractions.
+            // Double glass lowers epsScreen, and with it the fractions absorbed by crop and cover.
             if (doubleGlass) {
                 Ucov = 3.0;
                 epsScreen = 0.6; //in dubbel glas is transmissie kas 10 % lager  
+                epsCrop = epsCover = epsScreen * 0.5;
             }
             if (screenClosed) {
                 // With a closed screen the cover U-value is cut by 45%, for example 6.0 becomes

@@ -35,15 +35,14 @@ namespace Kassimdll {
             Cloud = data.GetCol(9).ToVector();
             Rain = data.GetCol(10).ToVector();
 
-            // Negative radiation values are clamped to zero, but DailyIglob below reads the
-            // unclamped column.
+            // Negative radiation values are clamped to zero, also for the daily totals below.
             clamp(0.0, Iglob, Double.PositiveInfinity);
             clamp(0.0, Idir, Double.PositiveInfinity);
             clamp(0.0, Idiff, Double.PositiveInfinity);
             // Daily totals are built only with at least one full day; otherwise DailyIglob stays
             // null.
             if (count >= 24) {
-                DailyIglob = (data.GetCol(4).blockmean(24) * 3600 * 24).ToVector();
+                DailyIglob = (new Matrix("Iglob", Iglob).blockmean(24) * 3600 * 24).ToVector();
 
             }
 

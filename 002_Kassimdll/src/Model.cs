@@ -268,7 +268,7 @@ namespace Kassimdll {
 
             double rbS1 = Math.Max(1, Gtdw * swRadCrop / (2.0 * LAI));               // AH35
             double Gtb;
-            if (swRadCrop < 10)
+            if (swRadCrop <= 10)
                 Gtb = Tair + 0.16 * (Tambiance - Tair) - 0.1 * (saturatedVP - currentVP) / CPa;
             else
                 Gtb = Tair + 0.006 * swRadCrop + 0.08 * (Tambiance - Tair) - 0.25 * (saturatedVP - currentVP) / CPa;
@@ -287,8 +287,8 @@ namespace Kassimdll {
             double C6 = 1.1E-11;
             var AHC6powerFormula = 5.2;
             var AHC7maxvalue = 3.8;
-            // Above 10 W/m2 the daylight coefficient set is used; 10 itself counts as night here,
-            // while the Gtb choice above treats 10 as day.
+            // Above 10 W/m2 the daylight coefficient set is used; 10 itself counts as night, as in
+            // the Gtb choice above.
             if (swRadCrop > 10)     //>10 = daglicht   //<=10 = nacht     
             {
                 C1 = 82;

@@ -24,6 +24,14 @@ namespace WaterModel.Tests
             Assert.True(o.Tpipe[26] > o.Tair[26]);
             Assert.True(o.Transpiration[36] > 5 * o.Transpiration[26]);
             Assert.InRange(o.GrowStage[36], 0.1, 1);
+
+            // More and thicker pipes give off the same heat at a lower temperature.
+            var morePipes = new Model(Data.Gem("bedrijf/afdeling1/npijpPerKap=10"), Data.Meteo(January, 3, 300, 0));
+            morePipes.Run();
+            Assert.True(morePipes.Output.Tpipe[26] < o.Tpipe[26]);
+            var thickerPipes = new Model(Data.Gem("bedrijf/afdeling1/pijpdiameter=80"), Data.Meteo(January, 3, 300, 0));
+            thickerPipes.Run();
+            Assert.True(thickerPipes.Output.Tpipe[26] < o.Tpipe[26]);
         }
 
         [Fact]
@@ -73,6 +81,16 @@ namespace WaterModel.Tests
             vented.Simulate(5, 0, 2, 80, 0.5, 60, 0.051, 1, 0, false, false, 2);
             Assert.True(vented.TempAir < open.TempAir);
             Assert.Equal(25.0 * 5, vented.Ventilation, 9);
+
+            // With the windows open the cover's insulation hardly counts, so double glass, which
+            // lets less sunlight in, is warmed less by the sun than single glass.
+            Func<bool, double, double> sunlit = (doubleGlass, iglob) =>
+            {
+                var house = new EnergyBalanceModel();
+                house.Simulate(5, iglob, 2, 80, 0.5, 60, 0.051, 1, 0, doubleGlass, false, 2);
+                return house.TempAir;
+            };
+            Assert.True(sunlit(true, 500) - sunlit(true, 0) < sunlit(false, 500) - sunlit(false, 0));
         }
 
         [Fact]
