@@ -421,9 +421,9 @@ namespace WaterModeldll
                     }
 
                     double directDischarge = 0;
-                    // Sodium-driven discharge only happens in a soil system, and only when the
-                    // medium's Na exceeds the limit.
-                    if (system == CultivationSystem.soil && substrate.solution[3].Conc > maxNaConc)
+                    // Sodium-driven discharge only happens in a substrate system, where drain is
+                    // recycled, and only when the medium's Na exceeds the limit.
+                    if (system == CultivationSystem.substrate && substrate.solution[3].Conc > maxNaConc)
                     {
                         switch (dischargeStrategy)
                         {
@@ -455,9 +455,8 @@ namespace WaterModeldll
                     double rainfall = Math.Min(precip.Netto[i], rainwaterCap * 3600);
                     double rain = basin.Fill(rainSolution, rainfall);
                     double EvaporationOPEN = Math.Min(evapotranspiration.Evapotransp[i], waterCondensate[i]);
-                    // Recycled condensate is capped by the mix tank's free space but is put into
-                    // the basin.
-                    double condensationFromGreenhouse = Math.Min(mixTank.RestCap, EvaporationOPEN * percCondensRecycled * 3600);
+                    // Recycled condensate is capped by the basin's free space.
+                    double condensationFromGreenhouse = Math.Min(basin.RestCap, EvaporationOPEN * percCondensRecycled * 3600);
                     basin.Fill(condensSolution, condensationFromGreenhouse);
                     double condensationYetRest = (evapotranspiration.Evapotransp[i]-EvaporationOPEN) * 3600 * percTranspRecycled;
                     basin.Fill(condensSolution, condensationYetRest); 

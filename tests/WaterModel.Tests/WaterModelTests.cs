@@ -54,21 +54,20 @@ namespace WaterModel.Tests
         }
 
         [Fact]
-        public void SodiumDischargesTheDrainTankOnlyInSoil()
+        public void SodiumDischargesTheDrainTankOnlyWhereDrainIsRecycled()
         {
             string[] pars = { "greenhouse/dischargeStrategy=draintankFull", "greenhouse/MaxNaConc=0", "storage/draintank/startcap=20" };
-            Outputs soil = Run(Data.Gem(pars[0], pars[1], pars[2], "greenhouse/closedSystem=false"));
-            Assert.Equal(2.0, soil.DrainDischarge.Get(0), 9);
-            Assert.Equal(2.0, soil.DrainDischarge.Sum, 9);
-            Assert.Equal(2.0, soil.Discharge.Sum, 9);
+            Outputs substrate = Run(Data.Gem(pars));
+            Assert.Equal(2.0, substrate.DrainDischarge.Get(0), 9);
+            Assert.True(substrate.DrainDischarge.Sum > 2.0);
 
             Outputs fraction = Run(Data.Gem("greenhouse/dischargeStrategy=draintankFrac", "greenhouse/draintankDischargeFrac=0.25",
-                pars[1], pars[2], "greenhouse/closedSystem=false"));
+                pars[1], pars[2]));
             Assert.Equal(0.5, fraction.DrainDischarge.Get(0), 9);
             Assert.Equal(0.375, fraction.DrainDischarge.Get(1), 9);
 
-            Outputs substrate = Run(Data.Gem(pars));
-            Assert.Equal(0, substrate.DrainDischarge.Sum);
+            Outputs soil = Run(Data.Gem(pars[0], pars[1], pars[2], "greenhouse/closedSystem=false"));
+            Assert.Equal(0, soil.DrainDischarge.Sum);
         }
 
         [Fact]
