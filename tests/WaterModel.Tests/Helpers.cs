@@ -39,9 +39,9 @@ namespace WaterModel.Tests
             get
             {
                 string dir = AppDomain.CurrentDomain.BaseDirectory;
-                while (!Directory.Exists(Path.Combine(dir, "004_WaterModelGEM")))
+                while (!Directory.Exists(Path.Combine(dir, "WaterModelGEM")))
                     dir = Directory.GetParent(dir).FullName;
-                return Path.Combine(dir, "004_WaterModelGEM", "example");
+                return Path.Combine(dir, "WaterModelGEM", "example");
             }
         }
 
