@@ -63,7 +63,7 @@ public class Matrix {
 	public double this[int index] {
 		get {
 			try {
-				return (double)data[index];
+				return data[index];
 			} catch {
 				throw new Exception(string.Format("<{0}> Index ({1}) exceeds matrix dimensions ({2},{3})", name, index, rowCount, colCount));
 			}
@@ -528,14 +528,14 @@ public class Matrix {
 	/// Loads a binary matrix
 	/// </summary>
 	public void LoadBin(string fileName) {
-		using (System.IO.BinaryReader re = new System.IO.BinaryReader(
+		using (System.IO.BinaryReader reader = new System.IO.BinaryReader(
 			 System.IO.File.Open(fileName, System.IO.FileMode.Open))) {
-			int rd = re.ReadInt32();
-			int cd = re.ReadInt32();
+			int nRows = reader.ReadInt32();
+			int nCols = reader.ReadInt32();
 			// Resize fixes the shape from the header before reading Count doubles in storage order.
-			Resize(rd, cd);
+			Resize(nRows, nCols);
 			for (int i = 0; i < Count; i++)
-				data[i] = re.ReadDouble();
+				data[i] = reader.ReadDouble();
 		}
 		name = fileName;
 	}
@@ -930,16 +930,14 @@ public class Matrix {
 	/// 10 rows with n 3 gives 3 rows.
 	/// </summary>
 	public Matrix blockmean(int n) {
-		int adjust = rowCount / n;
-		Matrix r = new Matrix(adjust, colCount, name);
+		int blockCount = rowCount / n;
+		Matrix r = new Matrix(blockCount, colCount, name);
 		for (int c = 0; c < colCount; c++) {
-			int createRow = 0;
-			for (int cell = 0; cell < adjust; cell++) {
+			for (int block = 0; block < blockCount; block++) {
 				double sum = 0;
-				for (int rad = 0; rad < n; rad++)
-					sum += this[cell * n + rad, c];
-				r[createRow, c] = sum / n;
-				createRow++;
+				for (int row = 0; row < n; row++)
+					sum += this[block * n + row, c];
+				r[block, c] = sum / n;
 			}
 		}
 		return r;
@@ -950,16 +948,14 @@ public class Matrix {
 		if (n > rowCount)
 			error("Blockmean: block > rowcount");
 
-		int adjust = rowCount / n;
-		Matrix r = new Matrix(adjust, colCount, name);
+		int blockCount = rowCount / n;
+		Matrix r = new Matrix(blockCount, colCount, name);
 		for (int c = 0; c < colCount; c++) {
-			int createRow = 0;
-			for (int cell = 0; cell < adjust; cell++) {
+			for (int block = 0; block < blockCount; block++) {
 				double sum = 0;
-				for (int rad = 0; rad < n; rad++)
-					sum += this[cell * n + rad, c];
-				r[createRow, c] = sum;
-				createRow++;
+				for (int row = 0; row < n; row++)
+					sum += this[block * n + row, c];
+				r[block, c] = sum;
 			}
 		}
 		return r;
@@ -1000,12 +996,12 @@ public class Matrix {
 				r[i, targetCol] = r[i - 1, targetCol] + (this[i + cntr, targetCol] - this[i - cntr - 1, targetCol]) / (2 * cntr + 1);
 			}
 
-			// At the bottom edge the window shrinks by one row at each step, so toint counts down
+			// At the bottom edge the window shrinks by one row at each step, so windowLength counts down
 			// the current window length.
-			int toint = cntr * 2 + 1;
+			int windowLength = cntr * 2 + 1;
 			for (int i = rw - cntr; i < rw; i++) {
-				r[i, targetCol] = (r[i - 1, targetCol] * toint - this[i - cntr - 1, targetCol]) / (toint - 1);
-				toint--;
+				r[i, targetCol] = (r[i - 1, targetCol] * windowLength - this[i - cntr - 1, targetCol]) / (windowLength - 1);
+				windowLength--;
 			}
 		}
 		return r;

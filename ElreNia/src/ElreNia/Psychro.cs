@@ -105,7 +105,7 @@ namespace ElreNia {
             RH /= 100.0;
             // 0.625 approximates MolH2O/MolAir; result is kg water per kg dry air for RH in
             // percent.
-            return 0.625 * (Psatu(T) * RH) / (101325.0 - Psatu(T) * RH);
+            return 0.625 * (Psatu(T) * RH) / (Constants.Pair - Psatu(T) * RH);
         }
 
     }

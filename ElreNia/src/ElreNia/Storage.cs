@@ -102,12 +102,12 @@ namespace ElreNia {
 
             Matrix x = new Matrix(countData);
             Matrix y = new Matrix(countData);
-            int count = 0;
+            int point = 0;
             for (int i = 0; i < temp.RowCount; i++) {
                 if (temp[i, 1] > 0) {
-                    x[count] = startindex + i;
-                    y[count] = temp[i, 0];
-                    count++;
+                    x[point] = startindex + i;
+                    y[point] = temp[i, 0];
+                    point++;
                 }
             }
             // Finer output: num points per stored step, e.g. 3600 s stored and 600 s asked gives 6

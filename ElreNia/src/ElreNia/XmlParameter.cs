@@ -462,18 +462,18 @@ namespace ElreNia
                 parNode = parNode.AppendChild(doc.CreateElement("parameter"));
                 XmlNode nameNode = parNode.AppendChild(doc.CreateElement("name"));
                 nameNode.InnerText = name;
-                XmlNode valueNode = parNode.AppendChild(doc.CreateElement("value"));
+                parNode.AppendChild(doc.CreateElement("value"));
             }
             // Unit and help children are created when absent so the parameter always ends up with
             // value, unit and help.
             parNode.SelectSingleNode("value").InnerText = value;
             if (parNode.SelectSingleNode("unit") == null)
             {
-                XmlNode unitNode = parNode.AppendChild(doc.CreateElement("unit"));
+                parNode.AppendChild(doc.CreateElement("unit"));
             }
             if (parNode.SelectSingleNode("help") == null)
             {
-                XmlNode helpNode = parNode.AppendChild(doc.CreateElement("help"));
+                parNode.AppendChild(doc.CreateElement("help"));
             }
             parNode.SelectSingleNode("unit").InnerText = unit;
             parNode.SelectSingleNode("help").InnerText = help;
@@ -521,7 +521,6 @@ namespace ElreNia
                 }
             }
             doc.Save(resultXmlFile);
-            return;
         }
 
         public static void List(object file, string filename)
