@@ -98,7 +98,6 @@ namespace SyraRa
                 }
                 
             }
-            return;
         }
 
         /// <summary>

@@ -126,9 +126,8 @@ namespace SyraRa
             d = Math.Max(Math.Min(d, 24.0),0.0);
             if(tokens.Length>1)
             {
-                // Multiplying by 10/600 is the same as dividing by 60, so minutes become a
-                // fraction of an hour.
-                d = d + Convert.ToDouble(tokens[1], XmlParameter.NumberFormat) * 10 / 600;
+                // Minutes become a fraction of an hour.
+                d = d + Convert.ToDouble(tokens[1], XmlParameter.NumberFormat) / 60;
             }
             return string.Format(XmlParameter.NumberFormat, "{0,1:F2}", d);
         }
@@ -141,7 +140,7 @@ namespace SyraRa
             
             Double val = Math.Floor(double.Parse(doubleHour, XmlParameter.NumberFormat));
             // Rounded, since the hours are stored with two decimals: 8.33 gives 08:20.
-            Double mins = Math.Round(((double.Parse(doubleHour, XmlParameter.NumberFormat) - val) * 600) / 10);
+            Double mins = Math.Round((double.Parse(doubleHour, XmlParameter.NumberFormat) - val) * 60);
             return string.Format(XmlParameter.NumberFormat, "{0,2:d2}:{1,2:d2}", (int)val, (int)mins);
 
         }
