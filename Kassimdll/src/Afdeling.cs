@@ -401,7 +401,7 @@ namespace Kassimdll {
 
 			double ventsp;
 			if (Tkas > spVent) {
-				ventsp = spVent + vent / maxVent * PbandVent;;
+				ventsp = spVent + vent / maxVent * PbandVent;
 				// Venting steps up by 0.00028 m3/m2/s (about 1 m3/m2/h) until the air falls below
 				// the proportional vent setpoint, which rises by PbandVent over the full range.
 				// The last step can run just past maxVent.
@@ -432,7 +432,7 @@ namespace Kassimdll {
 			PARcrop = dirPARcrop + difPARcrop;
 			RADcrop = PARcrop * 2;
 
-			double sunElevation = Astro.Elevation((double)SimObj.DayOfYear, (double)SimObj.HourOfDay) * 180 / Math.PI;
+			double sunElevation = Astro.Elevation(SimObj.DayOfYear, SimObj.HourOfDay) * 180 / Math.PI;
             double dagLichtsom = 300;
 			// Berekening van de te bereiken co2-concentratie in de kas bij assimilatie en ventilatie
 			assimilation = Photosynthesis.Assimilation(dirPARcrop, difPARcrop, sunElevation, ppm, Tkas, lai, dagLichtsom);
@@ -512,9 +512,8 @@ namespace Kassimdll {
 			// kgroot.
 			double khalf = alfabodem * Tbodem + (kdek + ventControl * 1200.0) * tout + Pbouw;
 			double kgroot = alfabodem + ventControl * 1200.0 + kdek;
-			double Tweer = khalf / kgroot;
 			kverw = kgroot;
-			return Tweer;
+			return khalf / kgroot;
 		}
 
 		double deltaXbibu(double tkas, double xout) {

@@ -34,16 +34,15 @@ namespace Kassimdll {
 			buffercap = new XmlParameter(node, "bedrijf", "buffervolume", 100, "m3/ha").AsDouble * 4.18E6 * 50 / 10000.0;
 			vulcurve.Resize(6, 2);
 			double piekstart = 6d, piekstop = 18;
-			double warmtebuf = buffercap;
 
 			// Target buffer fill over the day: half at midnight, empty at the dosing start, rising
 			// to full at the dosing end. The hours are replaced daily by the sun times.
 			vulcurve[0, 0] = 0; vulcurve[0, 1] = 0.5 * buffercap;
 			vulcurve[1, 0] = piekstart; vulcurve[1, 1] = 0;
-			vulcurve[2, 0] = piekstart + 2; vulcurve[2, 1] = 0.10 * warmtebuf;
-			vulcurve[3, 0] = piekstop - 2; vulcurve[3, 1] = 0.9 * warmtebuf;
-			vulcurve[4, 0] = piekstop; vulcurve[4, 1] = warmtebuf;
-			vulcurve[5, 0] = 24; vulcurve[5, 1] = 0.5 * warmtebuf;
+			vulcurve[2, 0] = piekstart + 2; vulcurve[2, 1] = 0.10 * buffercap;
+			vulcurve[3, 0] = piekstop - 2; vulcurve[3, 1] = 0.9 * buffercap;
+			vulcurve[4, 0] = piekstop; vulcurve[4, 1] = buffercap;
+			vulcurve[5, 0] = 24; vulcurve[5, 1] = 0.5 * buffercap;
 
 			startCO2delay = new XmlParameter(node, "bedrijf", "startCO2delay", 0).AsInt;
 			stopCO2advance = new XmlParameter(node, "bedrijf", "stopCO2advance", 0).AsInt;
@@ -61,8 +60,8 @@ namespace Kassimdll {
 
 		public void Daily() {
 			//Piekplaning opzetten
-			vulcurve[1, 0] = SimObj.SunRise + Convert.ToDouble(this.startCO2delay);
-			vulcurve[4, 0] = SimObj.SunSet - Convert.ToDouble(this.stopCO2advance);
+			vulcurve[1, 0] = SimObj.SunRise + this.startCO2delay;
+			vulcurve[4, 0] = SimObj.SunSet - this.stopCO2advance;
 			// The 10% and 90% points sit at a quarter and three quarters of the dosing window.
 			vulcurve[2, 0] = vulcurve[1, 0] + 0.25 * (vulcurve[4, 0] - vulcurve[1, 0]);
 			vulcurve[3, 0] = vulcurve[1, 0] + 0.75 * (vulcurve[4, 0] - vulcurve[1, 0]);
@@ -95,7 +94,7 @@ namespace Kassimdll {
 			if (doseerPeriode) {
 				// Room left against the target fill, as the W/m2 that can be stored in one hour.
 				// It has a floor of 0.
-				Bufferruimte = Math.Max(0, vulcurve.Table1(Convert.ToDouble(SimObj.HourOfDay)) - bufferVulling) / 3600.0; //J/s=W
+				Bufferruimte = Math.Max(0, vulcurve.Table1(SimObj.HourOfDay) - bufferVulling) / 3600.0; //J/s=W
 				if (Double.IsNaN(Bufferruimte))
 					throw new Exception("Bufferruimte is NaN");
 			}

@@ -127,10 +127,10 @@ namespace Kassimdll {
                 // Energy balance for vapor uptake by the air in saturated conditions
                 //
                 Ppipe = Math.Max(0.0, (Tpipe - Tair) * fPipe * 8.0);   //Heat inputs
-                double energyflux1 = Iglob * (epsCrop + epsCover) + Plamp * 0.55;
-                double energyflux2 = f * ((Iglob * epsCrop + 0.3 * Plamp) * EnergyAirCRH + (Iglob * epsCover + 0.25 * Plamp) * EnergyAirCO2);
+                double absorbedRadiation = Iglob * (epsCrop + epsCover) + Plamp * 0.55;
+                double radiationCrop = f * ((Iglob * epsCrop + 0.3 * Plamp) * EnergyAirCRH + (Iglob * epsCover + 0.25 * Plamp) * EnergyAirCO2);
                 // Throws when lai exceeds 5.2 and returns 0 when lai is 0.
-                PgewasLat = Transpiration.LatentHeat(rhAir, lai, Tair, energyflux2, ppm, TairAve, Math.Max(Tpipe, Tair), Tfloor);
+                PgewasLat = Transpiration.LatentHeat(rhAir, lai, Tair, radiationCrop, ppm, TairAve, Math.Max(Tpipe, Tair), Tfloor);
 
                 // Unit conversion from energy to vapour flow (for partial energy balance of this iteration loop)
                 double vapourFlux = PgewasLat / 2.45E6;                                                                 // unit conversion from Watt to flow: kg m-2 s-1
@@ -150,15 +150,15 @@ namespace Kassimdll {
                 //Xair is less than saturation deficit, rise rhAir (iteration) in combination with the adjusted temperature
                 rhAir += 0.25;
 
-                double energy_flux3 = Iglob * epsCrop + Plamp * 0.3; //PARcrop  PAR hanging crop only! All PAR increases CO2 uptake!                                                        
-                double aPot = Photosynthesis.Assimilation(0.0, energy_flux3, elevat, Math.Max(100.0, ppm), Tair, lai, Rstomata); // assim. of crop as affected by light and temperature
+                double PARcrop = Iglob * epsCrop + Plamp * 0.3; //PAR hanging crop only! All PAR increases CO2 uptake!                                                        
+                double aPot = Photosynthesis.Assimilation(0.0, PARcrop, elevat, Math.Max(100.0, ppm), Tair, lai, Rstomata); // assim. of crop as affected by light and temperature
                 double resp = Photosynthesis.Maintenance(Tair, lai);
                 double aNet = aPot - resp;
                 // Steady state air temperature from a balance of cover loss, ventilation, pipe
                 // heat, transpiration, radiation and floor exchange; it uses the rhAir raised
                 // above.
-                Tair = ((Ucov + vent * CpAir) * Tout + Ppipe - PgewasLat + energyflux1 + HECairFloor * Tfloor) / (Ucov + vent * CpAir + HECairFloor);
-                if (energy_flux3 > 0.0) {
+                Tair = ((Ucov + vent * CpAir) * Tout + Ppipe - PgewasLat + absorbedRadiation + HECairFloor * Tfloor) / (Ucov + vent * CpAir + HECairFloor);
+                if (PARcrop > 0.0) {
                     // Doses to hold the 1000 ppm reference against ventilation with 400 ppm
                     // outside, plus net uptake; only when light reaches the crop.
                     Co2dose = Math.Max(0.0, vent * (CO2Ref - 400.0) * 1.8e-6 + aNet);

@@ -175,7 +175,7 @@ namespace Kassimdll {
 
         public static int Count { get { return count; } }
         public static int CountPerDay { get { return (86400 / step); } }
-        public static double Progress { get { return (double)index / (double)count; } }
+        public static double Progress { get { return (double)index / count; } }
 
         /// <summary>
         /// The first call keeps the start time and index 0; each later call adds one step and one
@@ -198,9 +198,9 @@ namespace Kassimdll {
             }
             if (newday) {
                 // Sunrise and sunset are computed for latitude 52 once per day.
-                double[] onts = Astro.ZonOpOn(time.DayOfYear, 52.0);
-                sunrise = onts[0];
-                sunset = onts[1];
+                double[] sunTimes = Astro.ZonOpOn(time.DayOfYear, 52.0);
+                sunrise = sunTimes[0];
+                sunset = sunTimes[1];
                 if (progressBar != null) {
                     // Setting index and then index - 1 makes the bar redraw visibly.
                     progressBar.Value = index;

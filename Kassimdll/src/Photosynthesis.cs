@@ -58,26 +58,24 @@ namespace Kassimdll {
         }
 
         public static double maxAssimRate(double temp, double ppm, double Rstomata) {
-            double Astpot_1 = co2CompensationPoint(temp);
-            double Astpot_2 = (ppm - Astpot_1) * 1.83 / (Rstomata + 1 / G_Carboxilation(temp));
-            double Astpot_3 = maxPhot(temp);
+            double co2CompPoint = co2CompensationPoint(temp);
+            double co2Limited = (ppm - co2CompPoint) * 1.83 / (Rstomata + 1 / G_Carboxilation(temp));
+            double lightLimited = maxPhot(temp);
             // Non-rectangular hyperbola with curvature 0.99 joining the CO2 limited and light
             // limited rates.
-            double Astpot_4 = (Astpot_2 + Astpot_3 - Math.Sqrt(Math.Pow((Astpot_2 + Astpot_3), 2.0) - 4 * FAC * Astpot_2 * Astpot_3)) / (2 * FAC);    //net standing photosynt rate
+            double netRate = (co2Limited + lightLimited - Math.Sqrt(Math.Pow((co2Limited + lightLimited), 2.0) - 4 * FAC * co2Limited * lightLimited)) / (2 * FAC);    //net standing photosynt rate
 
             double rdm = RD20 * Math.Pow(Q10RD, 0.1 * (temp - 20));
-            double Astpot = Astpot_4 + rdm;  //standing+hanging gross phot rate
+            double Astpot = netRate + rdm;  //standing+hanging gross phot rate
 
             return Astpot;
         }
 
         public static double Maintenance(double tcan, double lai) {
             double AResp = 0.015 * Math.Pow(2, 0.1 * (tcan - 20)); //p. 291
-            // A two row lookup table; row 1 overwrites its first cell with 20, so it holds 20 and
-            // 1.04.
+            // A two row lookup table: LAI 0 and 20 in column 0, the rescale factor in column 1.
             Matrix table = new Matrix(2, 2);
             table[0, 0] = 0.0;        //LAI
-            table[1, 0] = 0.0;
             table[1, 0] = 20.0;
 
             table[1, 1] = 1.04;       //rescale factor
