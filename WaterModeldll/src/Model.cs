@@ -42,7 +42,6 @@ namespace WaterModeldll
             Xml.ShowMessages = false;
             Xml.MessagesStream = null;
             ready = false;
-            new Solution();  //setup inorganic solution system
             CropName cropType = (CropName)Enum.Parse(typeof(CropName), new XmlParameter(parNode, "greenhouse", "croptype", "tomaat").AsString, true);
             CultivationSystem system = CultivationSystem.substrate;
             if (new XmlParameter(parNode, "greenhouse", "closedSystem", true, "boolean", "").AsBool)
@@ -137,9 +136,7 @@ namespace WaterModeldll
             // Each enabled source must have a distinct priority. Two sources sharing a priority
             // would make the draw order ambiguous, so the run is rejected.
             var groups = otherSources.GroupBy(x => x.Priority).Select(y => y.First()); //check same priority
-            int tot1 = otherSources.Count;
-            int tot2 = groups.Count();
-            if (tot1 != tot2)
+            if (otherSources.Count != groups.Count())
                 throw new System.Exception("Source priority is not consistent");
             otherSources.Sort(comparePriority); //sort by priority
             
@@ -207,14 +204,13 @@ namespace WaterModeldll
             // instance is not kept.
             new SimObj(kassim.StartDate, kassim.EndDate, 3600, progressBar);
             {
-                double ECwater;
-                ECwater = EC_sp;
-                double previousDay_Iglob = 0;
+                double ECwater = EC_sp;
+                double dayIglob = 0;
                 double recRate_Iglob = 0;
                 double drainPercFactor = 0;
                 bool osmosisFlag = false;
-                double tapwaterdaycounter = 0;
-                double toTapwaterstorage = 0;
+                double radiationSum = 0;
+                double supplyBatch = 0;
                 double filterCounter = 0;
                 double filterFlushRemaining = 0;
 
@@ -254,7 +250,7 @@ namespace WaterModeldll
                             sumEvapotrans += evapotranspiration.WaterUptake[i + j] * 3600;
                             sumIglob      += kassim.Meteo.Iglob[i + j];
                         }
-                        previousDay_Iglob     = sumIglob;
+                        dayIglob     = sumIglob;
                         // The day's supply is set to transpiration grossed up for drain and
                         // leakage. For example 2 l/m2 with 30% drain and 1.5% leakage gives
                         // 2/0.685, about 2.92 l/m2.
@@ -263,12 +259,12 @@ namespace WaterModeldll
 
                     // Radiation is summed in J/cm2 (W/m2 times 3600 s, divided by 10000). This sum
                     // triggers substrate irrigation.
-                    tapwaterdaycounter += kassim.Meteo.Iglob[i]*3600/10000.0;
+                    radiationSum += kassim.Meteo.Iglob[i]*3600/10000.0;
                     
                     //WATERFLOWS
                     double supplyFill = 0;
                     double supplied = 0;
-                    double tapWaterInflow = 0;
+                    double naInflow = 0;
                     double filterFlush = 0;
 
                     switch (system) // semi-open or open system
@@ -276,18 +272,18 @@ namespace WaterModeldll
                         case CultivationSystem.soil:
                             // The daily supply is spread over hours in proportion to radiation. If
                             // the day's radiation sum is 0, this divides by zero.
-                            supplyFill = kassim.Meteo.Iglob[i] / previousDay_Iglob * recRate_Iglob;
+                            supplyFill = kassim.Meteo.Iglob[i] / dayIglob * recRate_Iglob;
                             break;
                         case CultivationSystem.substrate:
                             // After more than 5000 J/cm2 of radiation, 2.2 l/m2 is released per
                             // 1000 J/cm2. For example 5200 gives 11.44 l/m2. A new batch is only
                             // set once the previous one has been used up.
-                            if (tapwaterdaycounter > 5000 && toTapwaterstorage <= 0)
+                            if (radiationSum > 5000 && supplyBatch <= 0)
                             {
-                                toTapwaterstorage = 2.2 * tapwaterdaycounter / 1000;
-                                tapwaterdaycounter = 0;
+                                supplyBatch = 2.2 * radiationSum / 1000;
+                                radiationSum = 0;
                             }
-                            supplyFill = toTapwaterstorage;
+                            supplyFill = supplyBatch;
                             break;
                     }
                     if (supplyFill > 0) // operation during supply (fertigation) hours
@@ -314,7 +310,7 @@ namespace WaterModeldll
                                 RestMixtank -= fill;
                                 // Accumulates the sodium amount brought in by source water. The
                                 // dailyNaInput discharge strategy uses this amount.
-                                tapWaterInflow += storage.solution.Na.Conc * fill;
+                                naInflow += storage.solution.Na.Conc * fill;
                             }
                         if (RestMixtank > 0)
                         {
@@ -339,7 +335,7 @@ namespace WaterModeldll
                         }
                         //Substract transfered tapwater amount
                         if (system == CultivationSystem.substrate)
-                            toTapwaterstorage -= supplied;
+                            supplyBatch -= supplied;
 
                         // Fill returns the volume accepted. Any remainder means the medium was
                         // full, which stops the run.
@@ -372,9 +368,8 @@ namespace WaterModeldll
                     {
                         double resorption = cropNutrUptake.Calc(waterResUptake, j);
                         double UptakeC = substrate.RemoveElement(j, resorption);
-                        // Solution index 3 is treated as Na throughout this file. Na taken up by
-                        // the crop is subtracted from the inflow tally.
-                        if (j == 3) tapWaterInflow -= UptakeC;
+                        // Na taken up by the crop is subtracted from the inflow tally.
+                        if (j == (int)ElementType.Na) naInflow -= UptakeC;
                     }
 
                     //RELEASE
@@ -383,11 +378,11 @@ namespace WaterModeldll
                     double drain = substrate.Empty(drainPercFactor * supplied); // drain of supply
                     // The part of the drain that does not fit in the drain tank overflows and is
                     // counted as discharge.
-                    double recirculated = drain - draintank.Fill(substrate, drain); 
+                    double overflow = drain - draintank.Fill(substrate, drain); 
                     outputs.Drain.Put(i, drain);
-                    outputs.OverflowDraintank.Put(i, recirculated);
-                    outputs.Discharge.Put(i, recirculated);
-                    outputs.ElementsDischarged.Put(i,substrate.solution,recirculated );
+                    outputs.OverflowDraintank.Put(i, overflow);
+                    outputs.Discharge.Put(i, overflow);
+                    outputs.ElementsDischarged.Put(i,substrate.solution,overflow );
 
                     // A flush of filterFlushLim starts once the recycled volume exceeds
                     // filterContent. It is then spread over hours at no more than filterFlushCap
@@ -402,10 +397,10 @@ namespace WaterModeldll
                         {
                             // Flush water sent to the drain tank can overflow in its turn. These
                             // Put calls add to values already recorded this hour.
-                            recirculated = filterFlush - draintank.Fill(filterCleanWaterSrc.solution, filterFlush);
-                            outputs.OverflowDraintank.Put(i, recirculated);
-                            outputs.Discharge.Put(i, recirculated);
-                            outputs.ElementsDischarged.Put(i, draintank.solution, recirculated);
+                            overflow = filterFlush - draintank.Fill(filterCleanWaterSrc.solution, filterFlush);
+                            outputs.OverflowDraintank.Put(i, overflow);
+                            outputs.Discharge.Put(i, overflow);
+                            outputs.ElementsDischarged.Put(i, draintank.solution, overflow);
                         }
                         else
                         {
@@ -423,7 +418,7 @@ namespace WaterModeldll
                     double directDischarge = 0;
                     // Sodium-driven discharge only happens in a substrate system, where drain is
                     // recycled, and only when the medium's Na exceeds the limit.
-                    if (system == CultivationSystem.substrate && substrate.solution[3].Conc > maxNaConc)
+                    if (system == CultivationSystem.substrate && substrate.solution.Na.Conc > maxNaConc)
                     {
                         switch (dischargeStrategy)
                         {
@@ -442,7 +437,7 @@ namespace WaterModeldll
                             case DischargeStrategy.dailyNaInput:
                                 // Discharges the drain volume holding as much Na as came in. This
                                 // divides by zero if the drain tank has no Na.
-                                directDischarge = tapWaterInflow / draintank.solution.Na.Conc;
+                                directDischarge = naInflow / draintank.solution.Na.Conc;
                                 break;
                         }
                         // Negative requests are clamped to 0, and Empty limits the discharge to
@@ -539,9 +534,9 @@ namespace WaterModeldll
                     outputs.Radiation.Put(i, kassim.Meteo.Iglob[i]*3600/10000.0);
 
                     // Nitrogen discharged is N converted from element mass to mol and multiplied
-                    // by 14, summed over elements 0 and 1.
-                    outputs.NDischarged.Put(i, 14 * (outputs.ElementsDischarged[1].Get(i) / Solution.MolarMass[1] +
-                                outputs.ElementsDischarged[0].Get(i) / Solution.MolarMass[0]));
+                    // by 14, summed over NO3 and NH4.
+                    outputs.NDischarged.Put(i, 14 * (outputs.ElementsDischarged[(int)ElementType.NO3].Get(i) / Solution.MolarMass[(int)ElementType.NO3] +
+                                outputs.ElementsDischarged[(int)ElementType.NH4].Get(i) / Solution.MolarMass[(int)ElementType.NH4]));
                 }
                 outputs.SystemEnd.Put(0, mixTank.Cap);
                 outputs.SystemEnd.Put(0, substrate.Cap);

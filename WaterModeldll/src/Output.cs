@@ -226,8 +226,7 @@ namespace WaterModeldll
         {
             Matrix matrix = new Matrix();
             matrix.FromVector(flows);
-            double[] ret = matrix.blockmean(period).ToVector();
-            return ret;
+            return matrix.blockmean(period).ToVector();
         }
 
         public static double Total(Output[] outputs, out double[] elementMass)
@@ -272,7 +271,7 @@ namespace WaterModeldll
         /// Only these element indices get outputs. The others stay null, so indexing any other
         /// element returns null.
         /// </summary>
-        private int[] selected = { 3, 1, 0, 8 };
+        private int[] selected = { (int)ElementType.Na, (int)ElementType.NO3, (int)ElementType.NH4, (int)ElementType.SO4 };
 
         public SolutionOutput(string name, OutputType type, string unit, string description)
         {
