@@ -22,10 +22,10 @@ namespace WaterModelGEM {
 
 
             // Set before any file is read so numbers parse the same under any system culture.
-            ElreNia.XmlParameter.SetCultureIndependent();
+            XmlParameter.SetCultureIndependent();
             var parametersdoc = new XmlDocument();
             parametersdoc.Load(args[0]);               // The standardized path to the XML parameters file
-            ElreNia.XmlParameter.OverruleFile = parametersdoc.DocumentElement;
+            XmlParameter.OverruleFile = parametersdoc.DocumentElement;
 
 
             // GET PARAMETERS
@@ -49,45 +49,45 @@ namespace WaterModelGEM {
             // GET METEO DATA
             // --------------
             string met_file_naam = new XmlParameter(parametersdoc.DocumentElement, "gem", "meteofile", "meteo.dat").AsString; // standard
-            var mm_full = new Matrix("meteo");
-            mm_full.Load(met_file_naam);
+            var meteo = new Matrix("meteo");
+            meteo.Load(met_file_naam);
             // Fewer than 11 columns is taken to mean the hourly file has no date column, so one is
             // built here.
-            if (mm_full.ColCount < 11) {
+            if (meteo.ColCount < 11) {
                 // meteo file without Date column
                 // hourly file only - don't add a date column to a daily data file
 
-                string temp = Path.GetFileNameWithoutExtension(met_file_naam);
+                string meteoName = Path.GetFileNameWithoutExtension(met_file_naam);
                 int year;
                 // Any failure is rethrown with the naming rule: names shorter than four characters
                 // throw on Substring, and non-digit endings throw on conversion.
                 try {
                     // file name must end with YYYY.dat
-                    year = Convert.ToInt32(Path.GetFileNameWithoutExtension(temp).Substring(temp.Length - 4));
+                    year = Convert.ToInt32(Path.GetFileNameWithoutExtension(meteoName).Substring(meteoName.Length - 4));
                 }
                 catch {
                     throw new Exception("A meteo file without date column must have the corresponding year included in the file name, e.g.: KNMI2010.dat");
                 }
                 // Row i gets 1 January 00:00 of that year plus i hours as an OLE Automation date,
                 // so row 25 becomes 2 January 01:00.
-                var xx = new DateTime(year, 1, 1);
+                var startOfYear = new DateTime(year, 1, 1);
                 // Column 0 is only used as a buffer of the right length; its values are
                 // overwritten.
-                var col = mm_full.GetCol(0);
+                var col = meteo.GetCol(0);
                 for (int i = 0; i < col.Count; i++) {
-                    col[i] = xx.AddHours(i).ToOADate();
+                    col[i] = startOfYear.AddHours(i).ToOADate();
                 }
                 // The dates go in front, so every existing column shifts one place to the right.
-                mm_full.insCols(col, 0);
+                meteo.insCols(col, 0);
             }
 
 
             // SOLVE
             // -----
-            var model = new WaterModeldll.Model { };
+            var model = new WaterModeldll.Model();
             // Results are later saved to the same file that was read as input, so that file is
             // overwritten.
-            model.Run(gem_io_xdoc.DocumentElement, watertypes_xdoc.DocumentElement, mm_full);
+            model.Run(gem_io_xdoc.DocumentElement, watertypes_xdoc.DocumentElement, meteo);
 
 
             // SAVE
