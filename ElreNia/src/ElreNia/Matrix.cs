@@ -996,8 +996,8 @@ public class Matrix {
 				r[i, targetCol] = r[i - 1, targetCol] + (this[i + cntr, targetCol] - this[i - cntr - 1, targetCol]) / (2 * cntr + 1);
 			}
 
-			// At the bottom edge the window shrinks by one row at each step, so windowLength counts down
-			// the current window length.
+			// At the bottom edge the window shrinks by one row at each step, and windowLength counts
+			// it down.
 			int windowLength = cntr * 2 + 1;
 			for (int i = rw - cntr; i < rw; i++) {
 				r[i, targetCol] = (r[i - 1, targetCol] * windowLength - this[i - cntr - 1, targetCol]) / (windowLength - 1);
